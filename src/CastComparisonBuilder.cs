@@ -68,7 +68,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
          });
 
          foreach (var pgCast in pgCasts)
-            casts.Add(new DatabaseObjectCreator<ICast>(() => CastFactory.Create(catalog, pgCast.Value)) { Name = $"({pgCast.Value.CastSource} AS {pgCast.Value.CastTarget})" });
+            casts.Add(new DatabaseObjectCreator<ICast>(() => CastFactory.Create(catalog, pgCast.Value)) { Name = $"({catalog.PgTypes[pgCast.Value.CastSource].TypName} AS {catalog.PgTypes[pgCast.Value.CastTarget].TypName})" });
 
          return casts;
       }

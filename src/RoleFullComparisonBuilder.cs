@@ -4,6 +4,7 @@ using Catalogs;
 using Comparison;
 using Comparison.Comparers;
 using DatabaseObjects.Postgres;
+using Cluster = Comparison.Comparers.Cluster;
 
 namespace Comparing.ComparableDatabaseObjects.Postgres
 {

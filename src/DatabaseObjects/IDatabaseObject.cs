@@ -1,0 +1,8 @@
+namespace DatabaseObjects
+{
+    public interface IDatabaseObject
+    {
+        string Name { get; }
+        string SchemaName { get; }
+    }
+}
