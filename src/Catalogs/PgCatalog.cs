@@ -89,7 +89,8 @@ namespace Catalogs
 
         /// <summary>
         /// Reads one snapshot of the database that the connection string names; all queries run
-        /// in one repeatable-read transaction.
+        /// in one repeatable-read transaction. A null ACL, which means the default privileges, is read
+        /// as those privileges (acldefault).
         /// </summary>
         public static PgCatalog Load(string connectionString)
         {
@@ -100,7 +101,7 @@ namespace Catalogs
             var catalog = new PgCatalog
             {
                 PgClasses = Read<PgClass>(connection, @"
-                    SELECT c.oid, c.relname, c.relnamespace, c.relkind::text AS relkind, c.relam, c.relacl::text[] AS relacl, c.reloptions,
+                    SELECT c.oid, c.relname, c.relnamespace, c.relkind::text AS relkind, c.relam, coalesce(c.relacl, acldefault(CASE WHEN c.relkind = 'S' THEN 's' ELSE 'r' END::""char"", c.relowner))::text[] AS relacl, c.reloptions,
                            CASE WHEN c.relkind = 'm' THEN pg_get_viewdef(c.oid) END AS viewdefinition,
                            ARRAY(SELECT i.inhparent::regclass::text FROM pg_inherits i WHERE i.inhrelid = c.oid ORDER BY i.inhseqno) AS parenttables,
                            ARRAY(SELECT r.rulename::text FROM pg_rewrite r WHERE r.ev_class = c.oid AND r.rulename <> '_RETURN') AS rules,
@@ -108,16 +109,16 @@ namespace Catalogs
                            ARRAY(SELECT a.attname::text FROM unnest(p.partattrs::int2[]) k JOIN pg_attribute a ON a.attrelid = c.oid AND a.attnum = k) AS partitioncolumns
                     FROM pg_class c LEFT JOIN pg_partitioned_table p ON p.partrelid = c.oid ORDER BY c.oid").ToDictionary(r => r.Oid),
                 PgNamespaces = Read<PgNamespace>(connection,
-                    "SELECT oid, nspname, nspowner, nspacl::text[] AS nspacl FROM pg_namespace ORDER BY oid").ToDictionary(r => r.Oid),
+                    "SELECT oid, nspname, nspowner, coalesce(nspacl, acldefault('n', nspowner))::text[] AS nspacl FROM pg_namespace ORDER BY oid").ToDictionary(r => r.Oid),
                 PgTypes = Read<PgType>(connection, @"
-                    SELECT t.oid, t.typname, t.typnamespace, t.typtype::text AS typtype, t.typrelid, t.typnotnull, t.typdefault, t.typacl::text[] AS typacl,
+                    SELECT t.oid, t.typname, t.typnamespace, t.typtype::text AS typtype, t.typrelid, t.typnotnull, t.typdefault, coalesce(t.typacl, acldefault('T', t.typowner))::text[] AS typacl,
                            CASE WHEN t.typtype = 'd' THEN format_type(t.typbasetype, t.typtypmod) END AS basetype,
                            ARRAY(SELECT e.enumlabel::text FROM pg_enum e WHERE e.enumtypid = t.oid ORDER BY e.enumsortorder) AS enumlabels
                     FROM pg_type t ORDER BY t.oid").ToDictionary(r => r.Oid),
                 PgDepends = Read<PgDepend>(connection,
                     "SELECT classid, objid, refclassid, refobjid FROM pg_depend WHERE deptype = 'e'"),
                 PgDatabases = Read<PgDatabase>(connection, @"
-                    SELECT oid, datname, datdba, pg_encoding_to_char(encoding) AS encoding, datcollate, datctype, datconnlimit, datacl::text[] AS datacl
+                    SELECT oid, datname, datdba, pg_encoding_to_char(encoding) AS encoding, datcollate, datctype, datconnlimit, coalesce(datacl, acldefault('d', datdba))::text[] AS datacl
                     FROM pg_database WHERE datname = current_database()").ToDictionary(r => r.Oid),
                 PgAccessMethods = Read<PgAccessMethod>(connection, @"
                     SELECT a.oid, a.amname, a.amtype, a.amhandler::regproc::text AS amhandler, n.nspname
@@ -140,10 +141,10 @@ namespace Catalogs
                 PgExtensions = Read<PgExtension>(connection,
                     "SELECT oid, extname, extnamespace, extversion FROM pg_extension ORDER BY oid").ToDictionary(r => r.Oid),
                 PgForeignDataWrappers = Read<PgForeignDataWrapper>(connection, @"
-                    SELECT oid, fdwname, fdwhandler::regproc::text AS fdwhandler, fdwvalidator::regproc::text AS fdwvalidator, fdwacl::text[] AS fdwacl, fdwoptions
+                    SELECT oid, fdwname, fdwhandler::regproc::text AS fdwhandler, fdwvalidator::regproc::text AS fdwvalidator, coalesce(fdwacl, acldefault('F', fdwowner))::text[] AS fdwacl, fdwoptions
                     FROM pg_foreign_data_wrapper ORDER BY oid").ToDictionary(r => r.Oid),
                 PgForeignServers = Read<PgForeignServer>(connection,
-                    "SELECT oid, srvname, srvfdw, srvtype, srvversion, srvacl::text[] AS srvacl, srvoptions FROM pg_foreign_server ORDER BY oid").ToDictionary(r => r.Oid),
+                    "SELECT oid, srvname, srvfdw, srvtype, srvversion, coalesce(srvacl, acldefault('S', srvowner))::text[] AS srvacl, srvoptions FROM pg_foreign_server ORDER BY oid").ToDictionary(r => r.Oid),
                 PgForeignTables = Read<PgForeignTable>(connection,
                     "SELECT ftrelid, ftserver, ftoptions FROM pg_foreign_table ORDER BY ftrelid"),
                 // The indexes of TOAST tables are left out: they are named after their table's oid,
@@ -170,7 +171,7 @@ namespace Catalogs
                     FROM pg_policy p ORDER BY p.oid").GroupBy(r => r.PolRelId).ToDictionary(g => g.Key, g => g.ToList()),
                 PgProcs = Read<PgProc>(connection, @"
                     SELECT p.oid, p.proname, p.pronamespace, p.prokind, p.proargtypes::text AS proargtypes, format_type(p.prorettype, NULL) AS prorettype,
-                           l.lanname, p.prosrc, p.provolatile, p.proargnames, p.proargmodes::text[] AS proargmodes, p.proacl::text[] AS proacl,
+                           l.lanname, p.prosrc, p.provolatile, p.proargnames, p.proargmodes::text[] AS proargmodes, coalesce(p.proacl, acldefault('f', p.proowner))::text[] AS proacl,
                            ARRAY(SELECT format_type(t, NULL) FROM unnest(coalesce(p.proallargtypes, p.proargtypes::oid[])) WITH ORDINALITY u(t, n) ORDER BY n) AS argumenttypes
                     FROM pg_proc p JOIN pg_language l ON l.oid = p.prolang ORDER BY p.oid").ToDictionary(r => r.Oid),
                 PgPublications = Read<PgPublication>(connection, @"
@@ -192,7 +193,7 @@ namespace Catalogs
                     SELECT s.oid, s.subname, s.subenabled, s.subconninfo, s.subslotname, s.subpublications
                     FROM pg_subscription s JOIN pg_database d ON d.oid = s.subdbid WHERE d.datname = current_database() ORDER BY s.oid").ToDictionary(r => r.Oid),
                 PgTablespaces = Read<PgTablespace>(connection,
-                    "SELECT oid, spcname, spcowner, pg_tablespace_location(oid) AS location, spcacl::text[] AS spcacl, spcoptions FROM pg_tablespace ORDER BY oid").ToDictionary(r => r.Oid),
+                    "SELECT oid, spcname, spcowner, pg_tablespace_location(oid) AS location, coalesce(spcacl, acldefault('t', spcowner))::text[] AS spcacl, spcoptions FROM pg_tablespace ORDER BY oid").ToDictionary(r => r.Oid),
                 PgTriggers = Read<PgTrigger>(connection, @"
                     SELECT t.oid, t.tgname, t.tgrelid, t.tgtype, t.tgenabled, t.tgisinternal, t.tgfoid::regproc::text AS tgfoid,
                            CASE WHEN t.tgqual IS NOT NULL THEN (regexp_match(pg_get_triggerdef(t.oid), ' WHEN \((.*)\) EXECUTE '))[1] END AS condition,

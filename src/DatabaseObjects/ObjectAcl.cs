@@ -22,7 +22,7 @@ namespace DatabaseObjects
 
         /// <summary>
         /// Reads aclitem texts such as "alice=arw*/bob", where * gives the privilege before it
-        /// with grant option; a null list (default privileges) gives no entries.
+        /// with grant option; a null list gives no entries.
         /// </summary>
         public static List<ObjectAcl> Parse(string[] aclItems)
         {
