@@ -40,7 +40,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             {
                 var pgClass = kvp.Value;
                 // Tables with any pg_depend entry whose ObjId matches are skipped, so relations
-                // that depend on another object are left out.
+                // that belong to an extension (PgDepends holds only extension membership) are left out.
                 if (!relationKinds.Contains(pgClass.RelationKind) ||
                     pgDepends.Any(e => e.ObjId == pgClass.Oid)) continue;
                 // Tables in pg_catalog and information_schema are excluded even when they appear

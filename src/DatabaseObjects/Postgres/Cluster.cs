@@ -167,4 +167,22 @@ namespace DatabaseObjects.Postgres
             };
         }
     }
+
+    public class Extension : DatabaseObject, IExtension
+    {
+        public string Version { get; set; }
+    }
+
+    public static class ExtensionFactory
+    {
+        public static Extension Create(PgCatalog catalog, PgExtension pgExtension)
+        {
+            return new Extension
+            {
+                Name = pgExtension.ExtName,
+                SchemaName = catalog.PgNamespaces[pgExtension.ExtNamespace].NspName,
+                Version = pgExtension.ExtVersion
+            };
+        }
+    }
 }

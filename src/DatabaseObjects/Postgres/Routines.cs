@@ -1,9 +1,64 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Catalogs;
 
 namespace DatabaseObjects.Postgres
 {
+    /// <summary>
+    /// A function or procedure; Name is BaseName followed by the input argument types.
+    /// </summary>
+    public class Function : DatabaseObject, IFunction
+    {
+        public string BaseName { get; set; }
+        public string ReturnType { get; set; }
+        public string Language { get; set; }
+        public string Source { get; set; }
+        public char Volatility { get; set; }
+        public IEnumerable<IFunctionArgument> Arguments { get; set; }
+        public List<ObjectAcl> Acl { get; set; }
+    }
+
+    /// <summary>
+    /// Named by the argument's name, or $n for an unnamed n-th argument.
+    /// </summary>
+    public class FunctionArgument : DatabaseObject, IFunctionArgument
+    {
+        public string DataType { get; set; }
+
+        /// <summary>
+        /// pg_proc.proargmodes: i, o, b (INOUT), v (VARIADIC) or t (TABLE).
+        /// </summary>
+        public string Mode { get; set; }
+    }
+
+    public class FunctionFactory
+    {
+        public Function CreateFunction(PgCatalog catalog, PgProc pgProc)
+        {
+            var inputTypes = string.IsNullOrWhiteSpace(pgProc.ProArgTypes)
+                ? Array.Empty<string>()
+                : pgProc.ProArgTypes.Split(' ').Select(oid => DataType.GetDataTypeCommonName(catalog.PgTypes[new Oid(uint.Parse(oid))].TypName));
+            return new Function
+            {
+                Name = $"{pgProc.ProName} {string.Join(',', inputTypes)}",
+                SchemaName = catalog.PgNamespaces[pgProc.ProNamespace].NspName,
+                BaseName = pgProc.ProName,
+                ReturnType = pgProc.ProRetType,
+                Language = pgProc.LanName,
+                Source = pgProc.ProSrc,
+                Volatility = pgProc.ProVolatile,
+                Arguments = pgProc.ArgumentTypes.Select((type, i) => new FunctionArgument
+                {
+                    Name = string.IsNullOrEmpty(pgProc.ProArgNames?.ElementAtOrDefault(i)) ? $"${i + 1}" : pgProc.ProArgNames[i],
+                    DataType = type,
+                    Mode = pgProc.ProArgModes?[i] ?? "i"
+                }).ToList(),
+                Acl = ObjectAcl.Parse(pgProc.ProAcl)
+            };
+        }
+    }
+
     public class Aggregate : DatabaseObject, IAggregate
     {
         public string Arguments { get; set; }
@@ -30,80 +85,6 @@ namespace DatabaseObjects.Postgres
         }
     }
 
-    public class Operator : DatabaseObject, IOperator
-    {
-        public IFunctionName Function { get; set; }
-
-        /// <summary>
-        /// Named "left type", "right type" and "result type".
-        /// </summary>
-        public IEnumerable<IDataTypeName> DataTypes { get; set; }
-
-        /// <summary>
-        /// Named "commutator operator" and "negator operator".
-        /// </summary>
-        public IEnumerable<IOperatorName> Operators { get; set; }
-    }
-
-    public static class OperatorFactory
-    {
-        public static Operator Create(PgCatalog catalog, PgOperator pgOperator)
-        {
-            var dataTypes = new[] { ("left", pgOperator.OprLeft), ("right", pgOperator.OprRight), ("result", pgOperator.OprResult) };
-            var operators = new[] { ("commutator", pgOperator.OprCom), ("negator", pgOperator.OprNegate) };
-            return new Operator
-            {
-                Name = pgOperator.OprName,
-                SchemaName = pgOperator.OprNamespace,
-                Function = new NamedObject { Name = pgOperator.OprCode },
-                DataTypes = NamedObject.From(dataTypes.Where(t => t.Item2 != null).Select(t => $"{t.Item1} {t.Item2}")),
-                Operators = NamedObject.From(operators.Where(o => o.Item2 != null).Select(o => $"{o.Item1} {o.Item2}"))
-            };
-        }
-    }
-
-    public class OperatorFamily : DatabaseObject, IOperatorFamily
-    {
-        public string Method { get; set; }
-    }
-
-    public static class OperatorFamilyFactory
-    {
-        public static OperatorFamily Create(PgCatalog catalog, PgOpFamily pgOpFamily)
-        {
-            return new OperatorFamily
-            {
-                Name = pgOpFamily.OpfName,
-                SchemaName = catalog.PgNamespaces[pgOpFamily.OpfNamespace].NspName,
-                Method = catalog.PgAccessMethods[pgOpFamily.OpfMethod].AmName
-            };
-        }
-    }
-
-    public class AccessMethod : DatabaseObject, IAccessMethod
-    {
-        /// <summary>
-        /// pg_am.amtype: t for a table, i for an index access method.
-        /// </summary>
-        public char Type { get; set; }
-
-        public string Handler { get; set; }
-    }
-
-    public static class AccessMethodFactory
-    {
-        public static AccessMethod Create(PgAccessMethod pgAccessMethod)
-        {
-            return new AccessMethod
-            {
-                Name = pgAccessMethod.AmName,
-                SchemaName = string.Empty,
-                Type = pgAccessMethod.AmType,
-                Handler = pgAccessMethod.AmHandler
-            };
-        }
-    }
-
     public class EventTrigger : DatabaseObject, IEventTrigger
     {
         public string Event { get; set; }
@@ -124,24 +105,6 @@ namespace DatabaseObjects.Postgres
                 Function = pgEventTrigger.EvtFoid,
                 Enabled = pgEventTrigger.EvtEnabled,
                 Tags = pgEventTrigger.EvtTags
-            };
-        }
-    }
-
-    public class Extension : DatabaseObject, IExtension
-    {
-        public string Version { get; set; }
-    }
-
-    public static class ExtensionFactory
-    {
-        public static Extension Create(PgCatalog catalog, PgExtension pgExtension)
-        {
-            return new Extension
-            {
-                Name = pgExtension.ExtName,
-                SchemaName = catalog.PgNamespaces[pgExtension.ExtNamespace].NspName,
-                Version = pgExtension.ExtVersion
             };
         }
     }
