@@ -138,7 +138,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                     new SubComparisonPreparer<ObjectAcl, Privilege>(ComparisonObjectType.Privilege)));
                 comparisons.Add(new SubComparisonPreparer<ITable, IColumn>(ComparisonObjectType.Column, comparisonOptions,
                     new SubComparisonPreparer<IColumn, IAttributeOption>(ComparisonObjectType.AttributeOption, comparisonOptions),
-                    new SubComparisonPreparer<IColumn, ObjectAcl>(ComparisonObjectType.Privilege, comparisonOptions)));
+                    new SubComparisonPreparer<IColumn, ObjectAcl>(ComparisonObjectType.AclItem, comparisonOptions,
+                        new SubComparisonPreparer<ObjectAcl, Privilege>(ComparisonObjectType.Privilege))));
             }
             else
             {
