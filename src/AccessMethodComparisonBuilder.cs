@@ -19,9 +19,9 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
       {
          var comparisonPreparer = new ComparisonPreparer<IAccessMethod>(comparisonOptions);
 
-         var accessmethodComparer = new Comparer<IAccessMethod>(ComparisonObjectType.AccessMethod, comparisonPreparer);
+         var accessMethodComparer = new Comparer<IAccessMethod>(ComparisonObjectType.AccessMethod, comparisonPreparer);
 
-         return accessmethodComparer;
+         return accessMethodComparer;
       }
 
       public AccessMethodComparisonBuilder(PgCatalog x, PgCatalog y)

@@ -69,7 +69,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
         /// </summary>
         private List<DatabaseObjectCreator<IOperator>> GetOperators(PgCatalog catalog, string schemaName)
         {
-            var l = new List<DatabaseObjectCreator<IOperator>>();
+            var creators = new List<DatabaseObjectCreator<IOperator>>();
 
             IEnumerable<KeyValuePair<Oid, PgOperator>> operators;
             if (!CompareAllSchemas)
@@ -98,14 +98,14 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                 {
                     // The factory runs only when the comparer calls the creator, so Name and
                     // SchemaName must be filled now for matching.
-                    l.Add(new DatabaseObjectCreator<IOperator>(() => OperatorFactory.Create(catalog, pgOperator.Value))
+                    creators.Add(new DatabaseObjectCreator<IOperator>(() => OperatorFactory.Create(catalog, pgOperator.Value))
                     {
                         Name = pgOperator.Value.OprName,
                         SchemaName = pgOperator.Value.OprNamespace
                     });
                 }
             }
-            return l;
+            return creators;
         }
     }
 }

@@ -57,7 +57,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
         /// </summary>
         private List<DatabaseObjectCreator<IOperatorFamily>> GetOperatorFamilies(PgCatalog catalog, string schemaName)
         {
-            var l = new List<DatabaseObjectCreator<IOperatorFamily>>();
+            var creators = new List<DatabaseObjectCreator<IOperatorFamily>>();
 
             IEnumerable<KeyValuePair<Oid, PgOpFamily>> operFamilies;
             if (!CompareAllSchemas)
@@ -87,7 +87,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                 {
                     // The family is created only when the comparer calls the creator; its name and
                     // schema are taken now for matching.
-                    l.Add(new DatabaseObjectCreator<IOperatorFamily>(() =>
+                    creators.Add(new DatabaseObjectCreator<IOperatorFamily>(() =>
                         OperatorFamilyFactory.Create(catalog, pgOpFamily.Value))
                     {
                         Name = pgOpFamily.Value.OpfName,
@@ -95,7 +95,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                     });
                 }
             }
-            return l;
+            return creators;
         }
     }
 }

@@ -61,7 +61,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
         /// </summary>
         private List<DatabaseObjectCreator<IPolicy>> GetPolicies(PgCatalog catalog, string schemaName)
         {
-            var l = new List<DatabaseObjectCreator<IPolicy>>();
+            var creators = new List<DatabaseObjectCreator<IPolicy>>();
             foreach (var c in catalog.PgPolicies)
             {
                 // Indexer lookups fail if a policy's table or its namespace is missing from the
@@ -74,7 +74,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                 {
                     foreach (var pgPolicy in c.Value)
                     {
-                        l.Add(new DatabaseObjectCreator<IPolicy>(() =>
+                        creators.Add(new DatabaseObjectCreator<IPolicy>(() =>
                         PolicyFactory.Create(catalog, pgPolicy))
                         {
                             Name = table.RelName + "." + pgPolicy.PolName,
@@ -83,7 +83,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                     }
                 }
             }
-            return l;
+            return creators;
         }
     }
 }

@@ -26,9 +26,9 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
         public void Build(Action<string> progressReporter, Action<Comparison.Comparison> saveComparison,
             Func<bool> shouldCancel, ComparisonOptions comparisonOptions)
         {
-            var RoleComparer = GetComparer(comparisonOptions);
+            var roleComparer = GetComparer(comparisonOptions);
             // Passing true compares across all schemas, since roles carry no schema name.
-            RoleComparer.Compare(GetRoles(X), GetRoles(Y), progressReporter, saveComparison, true, shouldCancel);
+            roleComparer.Compare(GetRoles(X), GetRoles(Y), progressReporter, saveComparison, true, shouldCancel);
         }
 
         Comparer<DatabaseObjects.IRole> GetComparer(ComparisonOptions comparisonOptions)

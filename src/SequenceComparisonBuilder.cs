@@ -80,11 +80,11 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             // Skips names ending in "_seq" with optional trailing digits, such as "orders_id_seq"
             // or "orders_id_seq1", which is how serial-column sequences are named. A hand-made
             // sequence with such a name is skipped as well.
-            var patten = new Regex(@"_seq\d*$");
+            var pattern = new Regex(@"_seq\d*$");
             foreach (var pgSequence in sequences)
             {
                 var pgClass = catalog.PgClasses[pgSequence.Value.SeqRelId];
-                if (patten.IsMatch(pgClass.RelName))
+                if (pattern.IsMatch(pgClass.RelName))
                     continue;
                 // The factory runs lazily inside the delegate, so full sequence objects are built
                 // only when the comparer asks for them.

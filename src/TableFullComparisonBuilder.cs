@@ -152,7 +152,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
         private List<DatabaseObjectCreator<ITable>> GetTables(PgCatalog catalog, string schemaName = null)
         {
-            var objectsToIgnore = new List<string> { "pg_catalog", "information_schema" };
+            var schemasToIgnore = new List<string> { "pg_catalog", "information_schema" };
             List<DatabaseObjectCreator<ITable>> tables = new List<DatabaseObjectCreator<ITable>>();
             
             TableFactory tableFactory = new TableFactory();
@@ -178,7 +178,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                 if (tableKinds.Contains(pgClass.RelationKind)
                     && !dependencies.Any(e => e.ObjId == pgClass.Oid && e.RefObjId != citusExtension.Key))
                 {
-                    if (!objectsToIgnore.Contains(catalog.PgNamespaces[pgClass.RelNamespace].NspName))
+                    if (!schemasToIgnore.Contains(catalog.PgNamespaces[pgClass.RelNamespace].NspName))
                     {
                         // The table is built lazily through the factory; only its schema and name
                         // are read up front for matching.

@@ -55,19 +55,19 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
         private List<DatabaseObjectCreator<ITextSearchConfiguration>> GetTextSearchConfigurations(PgCatalog catalog, string schemaName)
         {
-            List<DatabaseObjectCreator<ITextSearchConfiguration>> enums = new List<DatabaseObjectCreator<ITextSearchConfiguration>>();
-            var objectsToIgnore = new List<string> { "pg_catalog", "information_schema" };
+            List<DatabaseObjectCreator<ITextSearchConfiguration>> configurations = new List<DatabaseObjectCreator<ITextSearchConfiguration>>();
+            var schemasToIgnore = new List<string> { "pg_catalog", "information_schema" };
             // When one schema is chosen, only configurations whose namespace name equals it are
             // kept. The system-schema check below still applies to every configuration.
             var pgConfigs = CompareAllSchemas ? catalog.PgTsConfigs : catalog.PgTsConfigs.Where(t => catalog.PgNamespaces[t.Value.CfgNamespace].NspName == schemaName);
 
             foreach (var pgTsConfig in pgConfigs)
             {
-                if (!objectsToIgnore.Contains(catalog.PgNamespaces[pgTsConfig.Value.CfgNamespace].NspName))
+                if (!schemasToIgnore.Contains(catalog.PgNamespaces[pgTsConfig.Value.CfgNamespace].NspName))
                 {
                     // Creation is deferred; the name and schema set here are what the comparer
                     // uses to pair the configurations.
-                    enums.Add(new DatabaseObjectCreator<ITextSearchConfiguration>(() => TextSearchConfigurationFactory.Create(catalog, pgTsConfig.Value))
+                    configurations.Add(new DatabaseObjectCreator<ITextSearchConfiguration>(() => TextSearchConfigurationFactory.Create(catalog, pgTsConfig.Value))
                     {
                         Name = pgTsConfig.Value.CfgName,
                         SchemaName = catalog.PgNamespaces[pgTsConfig.Value.CfgNamespace].NspName
@@ -75,7 +75,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                 }
             }
 
-            return enums;
+            return configurations;
         }
     }
 }

@@ -63,10 +63,10 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
             // Dictionaries in pg_catalog and information_schema are always skipped, even when one
             // of those is the requested schema, so such a request yields an empty list.
-            var extensionsFilter = new List<string> { "pg_catalog", "information_schema" };
+            var schemasToIgnore = new List<string> { "pg_catalog", "information_schema" };
             foreach (var pgTsDictionary in filteredTextSearchDictionaries)
             {
-                if (extensionsFilter.Contains(catalog.PgNamespaces[pgTsDictionary.Value.DictNamespace].NspName))
+                if (schemasToIgnore.Contains(catalog.PgNamespaces[pgTsDictionary.Value.DictNamespace].NspName))
                 {
                     continue;
                 }

@@ -63,10 +63,10 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
             // Parsers in pg_catalog and information_schema are dropped in every mode, so asking
             // for one of those schemas returns nothing.
-            var extensionsFilter = new List<string> { "pg_catalog", "information_schema" };
+            var schemasToIgnore = new List<string> { "pg_catalog", "information_schema" };
             foreach (var pgTsParser in filteredTextSearchParsers)
             {
-                if (extensionsFilter.Contains(catalog.PgNamespaces[pgTsParser.Value.PrsNamespace].NspName))
+                if (schemasToIgnore.Contains(catalog.PgNamespaces[pgTsParser.Value.PrsNamespace].NspName))
                 {
                     continue;
                 }

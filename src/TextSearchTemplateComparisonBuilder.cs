@@ -63,10 +63,10 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
             // Templates in pg_catalog and information_schema are skipped whatever schema was asked
             // for, so requesting either one yields an empty list.
-            var extensionsFilter = new List<string> { "pg_catalog", "information_schema" };
+            var schemasToIgnore = new List<string> { "pg_catalog", "information_schema" };
             foreach (var pgTsTemplate in filteredTextSearchTemplates)
             {
-                if (extensionsFilter.Contains(catalog.PgNamespaces[pgTsTemplate.Value.TmplNamespace].NspName))
+                if (schemasToIgnore.Contains(catalog.PgNamespaces[pgTsTemplate.Value.TmplNamespace].NspName))
                 {
                     continue;
                 }

@@ -41,12 +41,12 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
         private List<DatabaseObjectCreator<IUserMapping>> GetUserMappings(PgCatalog catalog)
         {
-            var extensionDatabaseObjectCreators = new List<DatabaseObjectCreator<IUserMapping>>();
+            var userMappingDatabaseObjectCreators = new List<DatabaseObjectCreator<IUserMapping>>();
 
             // Every user mapping in the catalog is included, with no filtering.
             foreach (var pgUserMapping in catalog.PgUserMappings)
             {
-                extensionDatabaseObjectCreators.Add(new DatabaseObjectCreator<IUserMapping>(
+                userMappingDatabaseObjectCreators.Add(new DatabaseObjectCreator<IUserMapping>(
                     () => UserMappingFactory.Create(pgUserMapping.Value))
                 {
                     Name = pgUserMapping.Value.UseName + "@" + pgUserMapping.Value.SrvName,
@@ -54,7 +54,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                 });
             }
             
-            return extensionDatabaseObjectCreators;
+            return userMappingDatabaseObjectCreators;
         }
     }
 }
