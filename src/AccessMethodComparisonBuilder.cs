@@ -19,9 +19,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
       {
          var comparisonPreparer = new ComparisonPreparer<IAccessMethod>(comparisonOptions);
 
-         var accessMethodComparer = new Comparer<IAccessMethod>(ComparisonObjectType.AccessMethod, comparisonPreparer);
-
-         return accessMethodComparer;
+         return new Comparer<IAccessMethod>(ComparisonObjectType.AccessMethod, comparisonPreparer);
       }
 
       public AccessMethodComparisonBuilder(PgCatalog x, PgCatalog y)

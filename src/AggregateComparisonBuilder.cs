@@ -19,9 +19,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
       {
          var comparisonPreparer = new ComparisonPreparer<IAggregate>(comparisonOptions);
 
-         var aggregateComparer = new Comparer<IAggregate>(ComparisonObjectType.Aggregate, comparisonPreparer);
-
-         return aggregateComparer;
+         return new Comparer<IAggregate>(ComparisonObjectType.Aggregate, comparisonPreparer);
       }
 
       public AggregateComparisonBuilder(PgCatalog x, PgCatalog y, string xSchema = "", string ySchema = "")

@@ -20,9 +20,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
       {
          var comparisonPreparer = new ComparisonPreparer<ICast>(comparisonOptions);
 
-         var castComparer = new Comparer<ICast>(ComparisonObjectType.Cast, comparisonPreparer);
-
-         return castComparer;
+         return new Comparer<ICast>(ComparisonObjectType.Cast, comparisonPreparer);
       }
 
       public CastComparisonBuilder(PgCatalog x, PgCatalog y)

@@ -19,9 +19,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
       {
          var comparisonPreparer = new ComparisonPreparer<ICollation>(comparisonOptions);
 
-         var collationComparer = new Comparer<ICollation>(ComparisonObjectType.Collation, comparisonPreparer);
-
-         return collationComparer;
+         return new Comparer<ICollation>(ComparisonObjectType.Collation, comparisonPreparer);
       }
 
       public CollationComparisonBuilder(PgCatalog x, PgCatalog y, string xSchema = "", string ySchema = "")

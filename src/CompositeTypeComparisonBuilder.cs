@@ -30,9 +30,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
          var comparisonPreparer = new ComparisonPreparer<ICompositeType>(comparisonOptions, preparers.ToArray());
 
-         var compositeTypeComparer = new Comparer<ICompositeType>(ComparisonObjectType.CompositeType, comparisonPreparer);
-
-         return compositeTypeComparer;
+         return new Comparer<ICompositeType>(ComparisonObjectType.CompositeType, comparisonPreparer);
       }
 
       public CompositeTypeComparisonBuilder(PgCatalog x, PgCatalog y, string xSchema = "", string ySchema = "")

@@ -64,10 +64,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                         }));
             }
 
-            var functionComparer =
-                new Comparer<DatabaseObjects.IFunction>(Cluster.ComparisonObjectType.Procedure,
-                    new ComparisonPreparer<DatabaseObjects.IFunction>(comparisonOptions, preparers.ToArray()));
-            return functionComparer;
+            return new Comparer<DatabaseObjects.IFunction>(Cluster.ComparisonObjectType.Procedure,
+                new ComparisonPreparer<DatabaseObjects.IFunction>(comparisonOptions, preparers.ToArray()));
         }
 
         List<DatabaseObjectCreator<DatabaseObjects.IFunction>> GetFunctions(PgCatalog catalog, string schemaName)
@@ -107,7 +105,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                     functionFactory.CreateFunction(catalog, pgProcedure.Value))
                 {
                     SchemaName = catalog.PgNamespaces[pgProcedure.Value.ProNamespace].NspName,
-                    Name = pgProcedure.Value.ProName + " " + string.Join<string>(',', arguments)
+                    Name = pgProcedure.Value.ProName + " " + string.Join(',', arguments)
                 });
             }
 

@@ -61,10 +61,9 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
                         ComparisonObjectType.AclItem,
                         comparisonOptions,
                         new SubComparisonPreparer<ObjectAcl, Privilege>(ComparisonObjectType.Privilege)));
-            var comparer = new Comparer<ISequence>(
+            return new Comparer<ISequence>(
                 ComparisonObjectType.Sequence,
                 new ComparisonPreparer<ISequence>(comparisonOptions, comparisonPreparers.ToArray()));
-            return comparer;
         }
 
         private List<DatabaseObjectCreator<ISequence>> GetSequences(PgCatalog catalog, string schemaName)

@@ -38,10 +38,9 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
 
         private Comparer<ISubscription> GetComparer(ComparisonOptions comparisonOptions)
         {
-            var comparer = new Comparer<ISubscription>(
+            return new Comparer<ISubscription>(
                 ComparisonObjectType.Subscription,
                 new ComparisonPreparer<ISubscription>(comparisonOptions));
-            return comparer;
         }
 
         private List<DatabaseObjectCreator<ISubscription>> GetSubscriptions(PgCatalog catalog)

@@ -17,7 +17,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
     /// </summary>
     public class TableFullComparisonBuilder : IFullComparisonBuilder
     {
-        public string Description => $"tables";
+        public string Description => "tables";
 
         private PgCatalog X { get; }
         private PgCatalog Y { get; }

@@ -16,7 +16,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
     /// </summary>
     public class TablespaceComparisonBuilder : IFullComparisonBuilder
     {
-        public string Description => $"tablespaces";
+        public string Description => "tablespaces";
 
         private PgCatalog X { get; }
         private PgCatalog Y { get; }

@@ -16,7 +16,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
     /// </summary>
     public class TextSearchConfigurationComparisonBuilder : IFullComparisonBuilder
     {
-        public string Description => $"text search configurations";
+        public string Description => "text search configurations";
 
         private PgCatalog X { get; }
         private PgCatalog Y { get; }

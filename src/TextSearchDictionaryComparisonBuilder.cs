@@ -43,10 +43,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             var textSearchDictionaryComparisonPreparer 
                         = new ComparisonPreparer<ITextSearchDictionary>(comparisonOptions);
 
-            var comparer = new Comparer<ITextSearchDictionary>(ComparisonObjectType.TextSearchDictionary
+            return new Comparer<ITextSearchDictionary>(ComparisonObjectType.TextSearchDictionary
                 , textSearchDictionaryComparisonPreparer);
-
-            return comparer;
         }
 
         private List<DatabaseObjectCreator<ITextSearchDictionary>> GetTextSearchDictionaries(PgCatalog catalog, string schemaName)

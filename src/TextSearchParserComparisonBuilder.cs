@@ -43,10 +43,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             var textSearchParserComparisonPreparer 
                         = new ComparisonPreparer<ITextSearchParser>(comparisonOptions);
 
-            var comparer = new Comparer<ITextSearchParser>(ComparisonObjectType.TextSearchParser
+            return new Comparer<ITextSearchParser>(ComparisonObjectType.TextSearchParser
                 , textSearchParserComparisonPreparer);
-
-            return comparer;
         }
 
         private List<DatabaseObjectCreator<ITextSearchParser>> GetTextSearchParsers(PgCatalog catalog, string schemaName)

@@ -43,10 +43,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             var textSearchTemplateComparisonPreparer 
                         = new ComparisonPreparer<ITextSearchTemplate>(comparisonOptions);
 
-            var comparer = new Comparer<ITextSearchTemplate>(ComparisonObjectType.TextSearchTemplate
+            return new Comparer<ITextSearchTemplate>(ComparisonObjectType.TextSearchTemplate
                 , textSearchTemplateComparisonPreparer);
-
-            return comparer;
         }
 
         private List<DatabaseObjectCreator<ITextSearchTemplate>> GetTextSearchTemplates(PgCatalog catalog, string schemaName)

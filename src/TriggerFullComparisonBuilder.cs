@@ -48,10 +48,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             var triggerComparisonPreparer 
                         = new ComparisonPreparer<ITrigger>(comparisonOptions, triggerEventComparisonPreparer);
 
-            var comparer = new Comparer<ITrigger>(ComparisonObjectType.Trigger
+            return new Comparer<ITrigger>(ComparisonObjectType.Trigger
                 , triggerComparisonPreparer);
-
-            return comparer;
         }
 
         private List<DatabaseObjectCreator<ITrigger>> GetTriggers(PgCatalog catalog, string schemaName)

@@ -34,9 +34,7 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
             var userMappingComparisonPreparer 
                         = new ComparisonPreparer<IUserMapping>(comparisonOptions);
 
-            var comparer = new Comparer<IUserMapping>(ComparisonObjectType.UserMapping, userMappingComparisonPreparer);
-
-            return comparer;
+            return new Comparer<IUserMapping>(ComparisonObjectType.UserMapping, userMappingComparisonPreparer);
         }
 
         private List<DatabaseObjectCreator<IUserMapping>> GetUserMappings(PgCatalog catalog)
