@@ -58,10 +58,10 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
          var extensionCasts = catalog.PgDepends.Where(d => d.RefClassId == pgExtensionCatalogOid && d.ClassId == pgCastOid).ToList();
          var pgCasts = catalog.PgCasts.Where(p =>
          {
-            // Keeps a cast only if at least one side is not a base type ("b"); a cast from int4 to
+            // Keeps a cast only if at least one side is not a base type; a cast from int4 to
             // int8, both base types, is dropped. The PgTypes indexer requires both source and
             // target types to be in the snapshot.
-            return (catalog.PgTypes[p.Value.CastSource].TypType != "b" || catalog.PgTypes[p.Value.CastTarget].TypType != "b") &&
+            return (catalog.PgTypes[p.Value.CastSource].TypeType != TypeType.Base || catalog.PgTypes[p.Value.CastTarget].TypeType != TypeType.Base) &&
                    !extensionCasts.Any(e => e.ObjId == p.Value.Oid);
          });
 

@@ -88,8 +88,8 @@ namespace Comparing.ComparableDatabaseObjects.Postgres
          var pgTypes = !CompareAllSchemas ? catalog.PgTypes.Where(t => catalog.PgNamespaces[t.Value.TypNamespace].NspName == schemaName) : catalog.PgTypes;
 
          foreach (var pgType in
-            pgTypes.Where(t => t.Value.TypNamespace != informationSchemaOid && t.Value.TypType == "c" && catalog.PgClasses.ContainsKey(t.Value.TypRelId) &&
-                               catalog.PgClasses[t.Value.TypRelId].RelKind == "c")
+            pgTypes.Where(t => t.Value.TypNamespace != informationSchemaOid && t.Value.TypeType == TypeType.Composite && catalog.PgClasses.ContainsKey(t.Value.TypRelId) &&
+                               catalog.PgClasses[t.Value.TypRelId].RelationKind == RelationKind.CompositeType)
                    .ToList()
                    .Where(t => !extensionDependencies.Any(d => d.ObjId == t.Key)).ToList())
             creators.Add(new DatabaseObjectCreator<ICompositeType>(() => compositeTypeFactory.CreateCompositeType(catalog, pgType.Value))
